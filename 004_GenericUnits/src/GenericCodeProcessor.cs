@@ -118,7 +118,9 @@ namespace GenericUnits
             // Resets the state before the new path is stored, so a stale device list from an
             // earlier project is never reused.
             Initialize();
-            ProjectSourcePath = APXXPath;
+            // Stored in full, so that the log and the export land beside a project given by a
+            // relative path.
+            ProjectSourcePath = Path.GetFullPath(APXXPath);
             Log.AppendLine("SetProject: this.APXXPath=" + ProjectSourcePath, "SetProject");
         }
         /// <summary>

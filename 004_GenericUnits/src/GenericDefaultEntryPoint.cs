@@ -19,7 +19,9 @@ namespace GenericUnits
         [DllImport("kernel32.dll", SetLastError = true)]
         static extern int SetErrorMode(int wMode);
 
-        public delegate bool FilterDelegate(Exception ex);
+        // The exception is passed as an interface pointer: Mono never ends computing a native
+        // layout for Exception, whose fields hold Exceptions themselves.
+        public delegate bool FilterDelegate([MarshalAs(UnmanagedType.IUnknown)] Exception ex);
 
         [DllImport("kernel32.dll")]
         private static extern FilterDelegate SetUnhandledExceptionFilter(FilterDelegate eventFilter);

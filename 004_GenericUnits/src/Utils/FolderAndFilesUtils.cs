@@ -13,9 +13,9 @@ namespace GenericUnits.Utils
         /// </summary>
         public static String UniqAndValidFileName(String path, String filename = "")
         {
-            // Slashes become underscores before the split, so a path written with "/" separators
-            // collapses into fewer segments.
-            path = path.Replace('/', '_');
+            // Where '/' is not the directory separator (Windows) it becomes an underscore before
+            // the split; where it is the separator, the path is kept as it is.
+            if (Path.DirectorySeparatorChar != '/') path = path.Replace('/', '_');
             var spath = path.Split(Path.DirectorySeparatorChar);
             // When no file name is given, the last path segment becomes the file name.
             if (filename.Length == 0)
