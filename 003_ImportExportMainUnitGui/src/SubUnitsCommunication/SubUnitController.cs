@@ -226,11 +226,11 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
             {
                 EndProcess(this.SubUnit);
             }
-            this.Ended.Set();
             if (this.RunEnded != null)
             {
                 this.Call(() => this.RunEnded(this, EventArgs.Empty));
             }
+            this.Ended.Set();
         }
 
         /// <summary>
