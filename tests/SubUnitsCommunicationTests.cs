@@ -83,17 +83,6 @@ namespace Tests
             Assert.Throws<InvalidOperationException>(() => new SubUnitController("/missing/unit.exe", "", null, null, null, null));
         }
 
-        /// <summary>
-        /// Subclass that reaches the manager's own folder scan.
-        /// </summary>
-        private class Manager : BetterToolsManager
-        {
-            public static void Scan(string folder)
-            {
-                EnumerateTheUnits(folder);
-            }
-        }
-
         private static string Unit(string folder, string name, string executable, string unitXml = null)
         {
             Directory.CreateDirectory(Path.Combine(folder, name));
@@ -125,8 +114,7 @@ namespace Tests
             string exporter = Unit(folder, "legacy", "V15SP1Exporter.exe");
             Unit(folder, "ambiguous", "V16ExporterImporter.exe");
             Unit(folder, "named", "VxxImporter.exe");
-            BetterToolsManager.EnsureDictionaryAvailability(true);
-            Manager.Scan(folder);
+            TestSupport.Scanner.Rescan(folder);
 
             Dictionary<string, BetterTools> units = BetterToolsManager.ExtensionToUnit;
             Assert.Equal(new[] { "ap15", "apx" }, units.Keys.OrderBy(key => key));
@@ -142,8 +130,7 @@ namespace Tests
             string folder = TestSupport.NewFolder();
             string exporter = Unit(folder, "exporter", "V15Exporter.exe");
             string importer = Unit(folder, "importer", "V15Importer.exe");
-            BetterToolsManager.EnsureDictionaryAvailability(true);
-            Manager.Scan(folder);
+            TestSupport.Scanner.Rescan(folder);
 
             Assert.Equal("apX", BetterToolsManager.GetZipTargetProjectExtension(Zip(folder, "<Portal identifier=\"V15\" tooltarget=\"V15SP1\" extension=\"apX\" />")));
             Assert.Equal("ap13", BetterToolsManager.GetZipTargetProjectExtension(Zip(folder, "<Portal identifier=\"V13\" />")));

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
+using ImportExportMainUnitGui.SubUnitsCommunication;
 using Xunit;
 
 // Sub-units share one temp folder, so nothing runs in parallel.
@@ -20,6 +21,21 @@ namespace Tests
         public static readonly string Cli = Path.Combine(Bin, "ImportExportMainUnitCli.exe");
         public static readonly string Exporter = Path.Combine(Bin, "V15Exporter", "V15Exporter.exe");
         public static readonly string Importer = Path.Combine(Bin, "V15Importer", "V15Importer.exe");
+
+        /// <summary>
+        /// Reaches the sub-unit manager's own folder scan.
+        /// </summary>
+        public class Scanner : BetterToolsManager
+        {
+            /// <summary>
+            /// Forgets the units found so far and registers those below the folder.
+            /// </summary>
+            public static void Rescan(string folder)
+            {
+                EnsureDictionaryAvailability(true);
+                EnumerateTheUnits(folder);
+            }
+        }
 
         private static string FindRoot()
         {
