@@ -10,10 +10,6 @@ namespace GenericUnits.CodeExporters
     /// </summary>
     public abstract class GenericExporter : GenericCodeProcessor
     {
-        public GenericExporter() : base()
-        {
-        }
-
         public string GetProjectName()
         {
             string name = this.GetProjectNameImplementation(this.ProjectInstance);
