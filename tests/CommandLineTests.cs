@@ -47,6 +47,12 @@ namespace Tests
         }
 
         [Fact]
+        public void QuestionMarkPrintsTheUsage()
+        {
+            Assert.Contains("Usage: ImportExportMainUnitCli [OPTIONS] <Input file(s)>", Cli("?"));
+        }
+
+        [Fact]
         public void InformationListsTheInstalledSubUnitsWithTheirVersions()
         {
             Assert.Contains("TIA Portal V15\n - Exporter module v15.0.1\n - Importer module v15.0.1\n", Cli("-i"));

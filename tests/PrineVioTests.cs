@@ -1,7 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading.Tasks;
+using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using PrineVio;
 using Xunit;
@@ -99,8 +100,16 @@ namespace Tests
         public void ThreadSafelyDoMakesReadModifyWriteAtomic()
         {
             GenericThreadSafeObject<int> counter = new GenericThreadSafeObject<int>(0);
-            Parallel.For(0, 2000, i => counter.ThreadSafelyDo((ref int value) => value++));
-            Assert.Equal(2000, counter.Val);
+            Thread[] threads = Enumerable.Range(0, 4).Select(i => new Thread(() =>
+            {
+                for (int n = 0; n < 1000000; n++)
+                {
+                    counter.ThreadSafelyDo((ref int value) => value++);
+                }
+            })).ToArray();
+            Array.ForEach(threads, thread => thread.Start());
+            Array.ForEach(threads, thread => thread.Join());
+            Assert.Equal(4000000, counter.Val);
         }
     }
 }

@@ -46,8 +46,9 @@ namespace Tests
         }
 
         [Fact]
-        public void OpennessdirReportsTheSettingOrNotSetup()
+        public void OpennessdirAndAboutAreAnsweredWithoutARun()
         {
+            Assert.Contains("Import-Export tool", TestSupport.Run(TestSupport.Importer, "about"));
             Assert.Equal("Not_Setup", TestSupport.Run(TestSupport.Importer, "opennessdir").Trim());
             Environment.SetEnvironmentVariable("WORKBENCH_OPENNESS_DIR", "/opt/workbench/V15/PublicAPI");
             try

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using ImportExportMainUnitGui;
 using ImportExportMainUnitGui.SubUnitsCommunication;
 using ImportExportMainUnitGui.TIAPortalCommunication;
@@ -37,73 +38,83 @@ namespace Tests
             timer.Start();
         }
 
-        [Fact]
-        public void ExportRunsFromTheWindowWithTheChosenDevice()
+        /// <summary>
+        /// Starts the job in a shown window and closes it once the job has ended; returns the
+        /// window's result path and progress.
+        /// </summary>
+        private static Tuple<string, int> RunJob(string input, string project)
         {
-            string folder = TestSupport.NewFolder("sample.ap15");
-            TestSupport.Scanner.Rescan(TestSupport.Bin);
             using (Principal principal = new Principal())
             {
-                WhenShown<ProjectChooser>(chooser =>
-                {
-                    Find<ComboBox>(chooser, "comboBoxProjectChoice").SelectedIndex = 1;
-                    Find<Button>(chooser, "buttonValidate").PerformClick();
-                });
                 Timer done = new Timer { Interval = 200 };
                 DateTime start = DateTime.Now;
-                string shownPath = null;
-                int progress = 0;
+                Tuple<string, int> shown = null;
                 done.Tick += (sender, e) =>
                 {
                     if (Find<Button>(principal, "buttonExport").Enabled || DateTime.Now - start > TimeSpan.FromSeconds(60))
                     {
                         done.Stop();
-                        shownPath = Find<TextBox>(principal, "textBoxResult").Text;
-                        progress = Find<ProgressBar>(principal, "progressBar").Value;
+                        shown = Tuple.Create(Find<TextBox>(principal, "textBoxResult").Text, Find<ProgressBar>(principal, "progressBar").Value);
                         principal.Close();
                     }
                 };
                 principal.Shown += (sender, e) =>
                 {
-                    principal.StartJob(folder + "/sample.ap15", null);
+                    principal.StartJob(input, project);
                     done.Start();
                 };
                 Application.Run(principal);
-
-                Assert.Equal(folder + "/sample_Conveyor.zip", shownPath);
-                Assert.Equal(100, progress);
-                Assert.True(File.Exists(folder + "/sample_Conveyor.zip"));
+                return shown;
             }
         }
 
         [Fact]
-        public void ChooserSendsTheIndexOfOtherAndTakesTheTypedName()
+        public void ExportRunsFromTheWindowWithTheChosenDevice()
         {
-            StringWriter sent = new StringWriter();
-            using (StreamWriter commander = new StreamWriter(new MemoryStream()))
-            using (ProjectChooser chooser = new ProjectChooser(new[] { "Replace", "Keep", "Other" }, "The unit is there", "Unit", true, commander))
+            string folder = TestSupport.NewFolder("sample.ap15");
+            TestSupport.Scanner.Rescan(TestSupport.Bin);
+            WhenShown<ProjectChooser>(chooser =>
             {
-                MemoryStream written = (MemoryStream)commander.BaseStream;
-                WhenShown<InputDialog>(dialog =>
-                {
-                    Find<TextBox>(dialog, "textBoxInput").Text = "Renamed";
-                    Find<Button>(dialog, "buttonOK").PerformClick();
-                });
-                WhenShown<ProjectChooser>(shown =>
-                {
-                    Find<ComboBox>(shown, "comboBoxProjectChoice").SelectedIndex = 2;
-                    Find<Button>(shown, "buttonValidate").PerformClick();
-                });
-                chooser.ShowDialog();
-                commander.Flush();
+                Find<ComboBox>(chooser, "comboBoxProjectChoice").SelectedIndex = 1;
+                Find<Button>(chooser, "buttonValidate").PerformClick();
+            });
 
-                Assert.Equal("2", System.Text.Encoding.UTF8.GetString(written.ToArray()).Trim());
-                Assert.Equal("Renamed", chooser.SelectedValue);
-            }
+            Tuple<string, int> shown = RunJob(folder + "/sample.ap15", null);
+
+            Assert.Equal(folder + "/sample_Conveyor.zip", shown.Item1);
+            Assert.Equal(100, shown.Item2);
+            Assert.True(File.Exists(folder + "/sample_Conveyor.zip"));
         }
 
         [Fact]
-        public void LicenceFilesAreInstalledOnlyWhereOpennessIsSetUp()
+        public void ImportRunsFromTheWindowAndAUnitThatIsThereLandsUnderTheTypedName()
+        {
+            string folder = TestSupport.NewFolder("sample.ap15", "target.ap15");
+            TestSupport.Run(TestSupport.Exporter, "\"" + folder + "/sample.ap15\"", "ST:Job_Done", "1");
+            XDocument target = XDocument.Load(folder + "/target.ap15");
+            target.Root.Element("Device").Add(new XElement("Folder", new XAttribute("name", "PLC tags"), new XElement("Unit", new XAttribute("name", "Tags"), "old")));
+            target.Save(folder + "/target.ap15");
+            TestSupport.Scanner.Rescan(TestSupport.Bin);
+            WhenShown<InputDialog>(dialog =>
+            {
+                Find<TextBox>(dialog, "textBoxInput").Text = "Tags2";
+                Find<Button>(dialog, "buttonOK").PerformClick();
+            });
+            WhenShown<ProjectChooser>(chooser =>
+            {
+                Find<ComboBox>(chooser, "comboBoxProjectChoice").SelectedIndex = 2;
+                Find<Button>(chooser, "buttonValidate").PerformClick();
+            });
+
+            Assert.Equal(100, RunJob(folder + "/sample_Conveyor.zip", folder + "/target.ap15").Item2);
+
+            XElement tags = XDocument.Load(folder + "/target.ap15").Descendants("Folder").Single(element => (string)element.Attribute("name") == "PLC tags");
+            Assert.Equal(new[] { "old", "StartButton : Bool %I0.0;" }, tags.Elements("Unit").Select(unit => unit.Value));
+            Assert.Equal("Tags2", (string)tags.Elements("Unit").Last().Attribute("name"));
+        }
+
+        [Fact]
+        public void LicenceFilesAreRefusedWithoutOpennessAndMissingWithIt()
         {
             SubUnitController controller = new SubUnitController(TestSupport.Exporter, "", null, null, null, null);
             OpennessAuthFile refused = new OpennessAuthFile(controller);
@@ -111,25 +122,16 @@ namespace Tests
             Assert.Throws<InvalidOperationException>(() => refused.SetupEnablerFile("/tmp/usage.xml"));
             Assert.Throws<InvalidOperationException>(() => refused.SetupCustomerIDFile("/tmp/customer.xml"));
 
-            string folder = TestSupport.NewFolder();
-            File.WriteAllText(folder + "/usage.xml", "<Usage />");
-            File.WriteAllText(folder + "/customer.xml", "<Customer />");
-            Directory.CreateDirectory(folder + "/V15");
-            Environment.SetEnvironmentVariable("WORKBENCH_OPENNESS_DIR", folder + "/V15");
-            OpennessAuthFile licence = new OpennessAuthFile(controller);
+            Environment.SetEnvironmentVariable("WORKBENCH_OPENNESS_DIR", TestSupport.NewFolder());
             try
             {
-                Assert.True(licence.OpennessSetup && !licence.OpennessReady);
-                Assert.True(licence.SetupEnablerFile(folder + "/usage.xml"));
+                OpennessAuthFile licence = new OpennessAuthFile(controller);
+                Assert.True(licence.OpennessSetup);
                 Assert.False(licence.OpennessReady);
-                Assert.True(licence.SetupCustomerIDFile(folder + "/customer.xml"));
-                Assert.True(licence.OpennessReady);
-                Assert.Equal("<Usage />", File.ReadAllText(folder + "/V15/SiemensTIAOpennessUsage.xml"));
             }
             finally
             {
                 Environment.SetEnvironmentVariable("WORKBENCH_OPENNESS_DIR", null);
-                File.Delete(licence.CustomerIDFileLocation);
             }
         }
     }

@@ -15,8 +15,8 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
     /// </summary>
     public class SubUnitController : IDisposable
     {
-        private const string GenericChoicePrefix = "Generic_Choice_Required:title:";
-        private const string DescriptionMark = ":description:";
+        private const string GENERIC_CHOICE_PREFIX = "Generic_Choice_Required:title:";
+        private const string DESCRIPTION_MARK = ":description:";
 
         private string SubUnitPath;
         private string Arguments;
@@ -174,7 +174,7 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
                     this.Call(() => this.MessageHandler.NewSubUnitInternalState(step));
                     locationNext = step == "Export_Location" || step == "Import_Location";
                     devicesFinding |= step == "Devices_Finding";
-                    choiceStep = step == "Project_Choice_Required" || step.StartsWith(GenericChoicePrefix) ? step : null;
+                    choiceStep = step == "Project_Choice_Required" || step.StartsWith(GENERIC_CHOICE_PREFIX) ? step : null;
                     if (step == "Job_Done")
                     {
                         this.Call(() => this.MessageHandler.SubUnitJobDone());
@@ -202,9 +202,9 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
             }
             else if (choiceStep != null)
             {
-                int mark = choiceStep.IndexOf(DescriptionMark);
-                string title = choiceStep.Substring(GenericChoicePrefix.Length, mark - GenericChoicePrefix.Length);
-                string description = choiceStep.Substring(mark + DescriptionMark.Length);
+                int mark = choiceStep.IndexOf(DESCRIPTION_MARK);
+                string title = choiceStep.Substring(GENERIC_CHOICE_PREFIX.Length, mark - GENERIC_CHOICE_PREFIX.Length);
+                string description = choiceStep.Substring(mark + DESCRIPTION_MARK.Length);
                 bool forceOther = items.Length > 0 && items[items.Length - 1] == "Other";
                 answer = this.Call(() => this.UserHandler.GenericSelectionRequired(items, description, title, forceOther, this.SubUnit.StandardInput));
             }
