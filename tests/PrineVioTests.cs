@@ -53,7 +53,7 @@ namespace Tests
             string folder = TestSupport.NewFolder();
             Logger first = new Logger(folder, "run.txt");
             Logger second = new Logger(folder, "run.txt");
-            second.LinePrefix = "%c %d";
+            second.LinePrefix = "%c %d: ";
 
             second.AppendLine("line");
             first.CloseLogFile();
@@ -71,6 +71,10 @@ namespace Tests
             shell.StandardInput.WriteLine("it");
             Assert.Equal("got it", shell.StandardOutput.ReadLine());
             shell.WaitForExit();
+            // Each argument of a list reaches the program as one, spaces and quotes included.
+            shell = ProcessStarting.Start("/bin/sh", new[] { "-c", "echo \"$0|$1\"", "a b", "say \"hi\"" }, true);
+            Assert.Equal("a b|say \"hi\"", shell.StandardOutput.ReadLine());
+            shell.WaitForExit();
         }
 
         [Fact]
@@ -80,7 +84,7 @@ namespace Tests
             ProcessStarting.RegisterURL("Tests", slug, "/usr/bin/app");
 
             Assert.True(ProcessStarting.IsURLRegistered(slug));
-            Assert.Equal("\"/usr/bin/app\" %1", Registry.ClassesRoot.OpenSubKey(slug + @"\shell\open\command").GetValue(""));
+            Assert.Equal("\"/usr/bin/app\" \"%1\"", Registry.ClassesRoot.OpenSubKey(slug + @"\shell\open\command").GetValue(""));
             Assert.Throws<InvalidOperationException>(() => ProcessStarting.RegisterURL("Tests", slug, "/usr/bin/app"));
             ProcessStarting.UnregisterURL(slug);
             Assert.False(ProcessStarting.IsURLRegistered(slug));

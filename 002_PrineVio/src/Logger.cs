@@ -74,9 +74,8 @@ namespace PrineVio
 
         public void AppendLine(string line, [CallerMemberName] string CallerName = "")
         {
-            // A separator ": " is always appended after the compiled prefix, so the stock prefixes
-            // already ending in ": " give a doubled colon.
-            string prefix = (LinePrefix.Length > 0 ? CompilePrefix(CallerName) + ": " : "");
+            // The compiled prefix is written as it is; the stock prefixes end with their own ": ".
+            string prefix = (LinePrefix.Length > 0 ? CompilePrefix(CallerName) : "");
 
             var Seq = prefix + line;
             Writer.WriteLine(Seq);

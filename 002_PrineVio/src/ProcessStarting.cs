@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using Microsoft.Win32;
 
 namespace PrineVio
@@ -33,12 +34,12 @@ namespace PrineVio
         }
 
         /// <summary>
-        /// Arguments are joined with single spaces and not quoted; an argument containing spaces
-        /// splits into several.
+        /// Each argument is quoted, its own quotes escaped with a backslash, and they are joined
+        /// with single spaces, so an argument containing spaces stays one.
         /// </summary>
         public static Process Start(string Program, string[] Args, bool RedirectIO = false)
         {
-            return Start(Program, Strings.ConcatWith(Args), RedirectIO);
+            return Start(Program, Strings.ConcatWith(Args.Select(Arg => "\"" + Arg.Replace("\"", "\\\"") + "\"").ToArray()), RedirectIO);
         }
 
         public static Process Start(string Program, bool RedirectIO = false)
@@ -56,7 +57,7 @@ namespace PrineVio
 
         /// <summary>
         /// Creates Slug with "URL Protocol" marker and shell\open\command that runs AppPath with
-        /// the URL as %1. Writing HKEY_CLASSES_ROOT usually needs elevated rights.
+        /// the quoted URL as "%1". Writing HKEY_CLASSES_ROOT usually needs elevated rights.
         /// </summary>
         public static void RegisterURL(string ProtoName, string Slug, string AppPath)
         {
@@ -71,10 +72,15 @@ namespace PrineVio
             Registry.SetValue(@"HKEY_CLASSES_ROOT\\" + Slug, string.Empty, @"URL:" + ProtoName);
             Registry.SetValue(@"HKEY_CLASSES_ROOT\\" + Slug, "URL Protocol", string.Empty);
 
-            Registry.ClassesRoot.OpenSubKey(Slug, true).CreateSubKey("shell").Close();
-            Registry.ClassesRoot.OpenSubKey(Slug).OpenSubKey("shell", true).CreateSubKey("open").Close();
-            Registry.ClassesRoot.OpenSubKey(Slug).OpenSubKey("shell", true).OpenSubKey("open", true).CreateSubKey("command").Close();
-            Registry.SetValue(@"HKEY_CLASSES_ROOT\\" + Slug + @"\shell\open\command", string.Empty, "\"" + AppPath + "\" %1");
+            using (RegistryKey SlugKey = Registry.ClassesRoot.OpenSubKey(Slug, true))
+            using (RegistryKey ShellKey = SlugKey.CreateSubKey("shell"))
+            using (RegistryKey OpenKey = ShellKey.CreateSubKey("open"))
+            {
+                OpenKey.CreateSubKey("command").Close();
+            }
+            // The URL is quoted, so that one with spaces or quotes reaches the program as one
+            // argument.
+            Registry.SetValue(@"HKEY_CLASSES_ROOT\\" + Slug + @"\shell\open\command", string.Empty, "\"" + AppPath + "\" \"%1\"");
         }
 
         public static void UnregisterURL(string Slug)
