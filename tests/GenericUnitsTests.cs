@@ -110,6 +110,10 @@ namespace Tests
             Assert.Contains("exportstate=\"error\"", broken.ToCodeHierarchy());
             AbstractedTreeLeaf tags = (AbstractedTreeLeaf)((AbstractedTreeTrunk)read.Children[1]).Children[0];
             Assert.Equal("TT", tags.Language);
+
+            AbstractedTreeDevice empty = AbstractCodeHierarchy.FromCodeHierarchyString("<Device name=\"Line\" cputype=\"CPU 1511\"><Project name=\"Plant\" /><Portal identifier=\"V15\" tooltarget=\"V15\" /></Device>");
+            Assert.Equal("Line", empty.DeviceName);
+            Assert.Empty(empty.Children);
         }
 
         [Fact]
@@ -145,7 +149,9 @@ namespace Tests
             Assert.Equal(new[] { "First", "Second", "First" }, handed);
 
             resolver = Resolver(TestSupport.NewFolder(), "Alone");
-            Assert.Equal(new[] { "Alone" }, Import(resolver.GetResolvedPOUsList(), pou => false));
+            ResolverPOUList alone = resolver.GetResolvedPOUsList();
+            Assert.Equal(new[] { "Alone" }, Import(alone, pou => false));
+            Assert.False(alone.MoveNext());
         }
 
         [Fact]
@@ -157,6 +163,24 @@ namespace Tests
             File.WriteAllText(folder + "/a0.xml", "");
             Assert.Equal(folder + "/a1.xml", FolderAndFilesUtils.UniqAndValidFileName(folder, "a.xml"));
             Assert.Equal(folder + "/a1.xml", FolderAndFilesUtils.UniqAndValidFileName(folder + "/a.xml"));
+            Assert.Equal(folder + "/Motor__.xml", FolderAndFilesUtils.UniqAndValidFileName(folder, "Motorёé.xml"));
+        }
+
+        [Fact]
+        public void MoveSubFoldersFilesMovesTheFilesOfEverySubfolderDepth()
+        {
+            string from = TestSupport.NewFolder();
+            string to = TestSupport.NewFolder();
+            Directory.CreateDirectory(from + "/A/B/C");
+            File.WriteAllText(from + "/top.xml", "");
+            File.WriteAllText(from + "/A/a.xml", "");
+            File.WriteAllText(from + "/A/B/b.xml", "");
+            File.WriteAllText(from + "/A/B/C/a.xml", "");
+
+            FolderAndFilesUtils.MoveSubFoldersFiles(to, from);
+
+            Assert.Equal(new[] { "a.xml", "a0.xml", "b.xml" }, Directory.GetFiles(to).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
+            Assert.True(File.Exists(from + "/top.xml"));
         }
 
         [Fact]

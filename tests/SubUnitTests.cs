@@ -32,6 +32,31 @@ namespace Tests
         }
 
         [Fact]
+        public void ExportOfADeviceWithoutFoldersOrWithoutAnAnswerEndsWithoutAZip()
+        {
+            string folder = TestSupport.NewFolder("sample.ap15", "target.ap15");
+            // An Openness folder without the unit's version segment gives no identifier.
+            Environment.SetEnvironmentVariable("WORKBENCH_OPENNESS_DIR", "/opt/workbench/PublicAPI");
+            string empty;
+            try
+            {
+                empty = TestSupport.Run(TestSupport.Exporter, "\"" + folder + "/target.ap15\"", "ST:Job_Done");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WORKBENCH_OPENNESS_DIR", null);
+            }
+
+            Assert.Contains("FE:An error occured during the exportation of the device", empty);
+            Assert.DoesNotContain("% of the code", empty);
+            // The device question meets the end of the input.
+            string unanswered = TestSupport.Run(TestSupport.Exporter, "\"" + folder + "/sample.ap15\"", "ST:Job_Done");
+            Assert.Contains("PI:Error during device selection:255\n", unanswered);
+            Assert.EndsWith("ST:Job_Done\n", unanswered);
+            Assert.Empty(Directory.GetFiles(folder, "*.zip"));
+        }
+
+        [Fact]
         public void ImportAddsEveryUnitInItsFoldersAfterTheUnitsItUses()
         {
             string folder = TestSupport.NewFolder("sample.ap15", "target.ap15");
@@ -43,6 +68,13 @@ namespace Tests
             XElement device = XDocument.Load(folder + "/target.ap15").Root.Element("Device");
             Assert.Equal(new[] { "MotorData", "Tags", "Motor", "Main" }, device.Descendants("Unit").Select(unit => (string)unit.Attribute("name")));
             Assert.Equal("Drives", (string)device.Descendants("Unit").First(unit => (string)unit.Attribute("name") == "Motor").Parent.Attribute("name"));
+
+            // Again: "Other" with an empty name asks again, "Keep" keeps the first unit, and the end
+            // of the input answers none of the others.
+            output = TestSupport.Run(TestSupport.Importer, "\"" + folder + "/target.ap15\" \"" + folder + "/sample_Conveyor.zip\"", "ST:Job_Done", "2", "", "1");
+            Assert.Contains("I:Invalid input, please try again.", output);
+            Assert.EndsWith("ST:Job_Done\n", output);
+            Assert.Equal(new[] { "MotorData", "Tags", "Motor", "Main" }, XDocument.Load(folder + "/target.ap15").Descendants("Unit").Select(unit => (string)unit.Attribute("name")));
         }
 
         [Fact]

@@ -62,8 +62,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs a program with Mono and writes the input lines. Returns all that it printed up to
-        /// its end, or up to the line "until", where it is ended (a sub-unit waits for an abort).
+        /// Runs a program with Mono, writes the input lines and ends its input. Returns all that it
+        /// printed up to its end, or up to the line "until", where it is ended (a sub-unit waits
+        /// for an abort).
         /// </summary>
         public static string Run(string program, string args, string until = null, params string[] input)
         {
@@ -77,6 +78,7 @@ namespace Tests
                 {
                     process.StandardInput.WriteLine(line);
                 }
+                process.StandardInput.Close();
                 StringBuilder output = new StringBuilder();
                 while (true)
                 {

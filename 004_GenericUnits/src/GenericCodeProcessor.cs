@@ -236,7 +236,8 @@ namespace GenericUnits
         /// Builds an identifier from the setup folder path, using the segment that starts with this
         /// executable's base name. For a folder of "...\\V15\\Bin" and an exe named
         /// "V15Importer.exe", the name becomes "V15" and the result is "V15". Returns an empty
-        /// string when there is no setup folder or no separator follows.
+        /// string when there is no setup folder, the folder does not hold the name, or no
+        /// separator follows.
         /// </summary>
         protected virtual String GetWorkbenchIdentifyingStringImplementation(object projectInstance)
         {
@@ -244,11 +245,12 @@ namespace GenericUnits
             if (String.IsNullOrEmpty(SetupFolder) || SetupFolder.Equals(Path.DirectorySeparatorChar.ToString())) { return ""; }
             // Takes the executable name up to its first dot, then removes the exporter/importer
             // suffix and any part from "SP" onward.
-            string ThisExeName = AppDomain.CurrentDomain.FriendlyName.Substring(0, AppDomain.CurrentDomain.FriendlyName.IndexOf("."));
+            string ThisExeName = AppDomain.CurrentDomain.FriendlyName.Split('.')[0];
             ThisExeName = ThisExeName.ToLower().Replace("exporter", "").Replace("importer", "").ToUpper();
             ThisExeName = ThisExeName.Contains("SP") ? ThisExeName.Substring(0, ThisExeName.IndexOf("SP")) : ThisExeName;                
 
             var idx = SetupFolder.LastIndexOf(ThisExeName);
+            if (idx < 0) { return ""; }
             // The scan starts 3 characters after the match, which assumes a name of at least that
             // length.
             var idx2 = idx + 3;

@@ -29,6 +29,10 @@ namespace GenericUnits
 
         private static bool AbortRequested = false;
         /// <summary>
+        /// Keeps the filter that native code calls from being collected.
+        /// </summary>
+        private static FilterDelegate ExceptionFilter;
+        /// <summary>
         /// Cancelling the event keeps the process alive. Ctrl+C only sets a flag that the loops
         /// poll.
         /// </summary>
@@ -47,7 +51,7 @@ namespace GenericUnits
         /// </summary>
         public static void NoCrashReportOnFailure()
         {
-            SetUnhandledExceptionFilter(ex =>
+            SetUnhandledExceptionFilter(ExceptionFilter = ex =>
             {
                 OutputFormatter.OutputLowlevelStep("emergency_exit");
                 OutputFormatter.OutputInformation(ex.Message);
@@ -148,7 +152,7 @@ namespace GenericUnits
 
         /// <summary>
         /// Repeats the prompt until a valid index is entered or an abort is requested. It returns
-        /// -1 on abort.
+        /// -1 on abort, or when the input has ended.
         /// </summary>
         protected static int ReadDeviceNumber(String[] devices)
         {
@@ -157,7 +161,8 @@ namespace GenericUnits
             int ret = -1;
             while (!IsAbortRequested() && ret == -1)
             {
-                string res = Console.ReadLine().Trim();
+                string res = Console.ReadLine()?.Trim();
+                if (res == null) break;
                 try
                 {
                     ret = int.Parse(res);
@@ -180,7 +185,8 @@ namespace GenericUnits
 
         /// <summary>
         /// Input that is not a number is returned as free text, XML-escaped. Choosing "Other" asks
-        /// for a name, and an empty name prompts again. Returns null on abort.
+        /// for a name, and an empty name prompts again. Returns null on abort, or when the input
+        /// has ended.
         /// </summary>
         protected static string ReadItemNumber(string[] items, string description, string title, bool forceOther)
         {
@@ -192,7 +198,8 @@ namespace GenericUnits
             int ret = -1;
             while (!IsAbortRequested() && ret == -1)
             {
-                string res = Console.ReadLine().Trim();
+                string res = Console.ReadLine()?.Trim();
+                if (res == null) break;
                 try
                 {
                     bool isNumeric = int.TryParse(res, out ret);
@@ -221,7 +228,7 @@ namespace GenericUnits
                 if (ret != -1 && items[ret].Equals("Other", StringComparison.OrdinalIgnoreCase))
                 {
                     OutputFormatter.OutputInformation("Please enter the new item name:");
-                    string newName = Console.ReadLine().Trim();
+                    string newName = Console.ReadLine()?.Trim();
                     if (!string.IsNullOrEmpty(newName))
                     {
                         return System.Security.SecurityElement.Escape(newName);
@@ -229,6 +236,7 @@ namespace GenericUnits
                     {
                         OutputFormatter.OutputInformation("Invalid input, please try again.");
                         OutputFormatter.OutputMethodReturn(items);
+                        ret = -1;
                     }
                 }
             }

@@ -77,8 +77,9 @@ namespace GenericUnits.CodeExporters
             {
                 deviceNumber = ReadDeviceNumber(devices);
             }
-            // With a single device, index 0 is chosen without asking the user.
-            return exporter.SetDevice(deviceNumber);
+            // With a single device, index 0 is chosen without asking the user. No answer (-1)
+            // selects none.
+            return deviceNumber != -1 && exporter.SetDevice(deviceNumber);
 
         }
 
@@ -133,8 +134,8 @@ namespace GenericUnits.CodeExporters
 
             AbstractedTreeTrunk rootFolder = Device;
             OutputFormatter.OutputProgressIndication("Exporting device's code...", 20);
-            // Aborting or failing folder enumeration still returns true without producing an
-            // archive.
+            // Aborting returns true without producing an archive; a device without folders, or
+            // whose folders cannot be enumerated, returns false.
             if (ExportFolders(ref exporter, exporter.GetRootFolder(), ref rootFolder, 20, 80))
             {
                 if (!IsAbortRequested())
@@ -175,6 +176,10 @@ namespace GenericUnits.CodeExporters
                     percentSuccess = TotalSubUnits == 0 ? 0 : ((TotalExportedSubUnits * 100) / TotalSubUnits);
                     percentSuccess = percentSuccess > 100 ? 100 : percentSuccess;
                 }
+            }
+            else
+            {
+                return false;
             }
 
             return true;

@@ -57,8 +57,8 @@ namespace GenericUnits.CodeHierarchy
             
 
             // The tool name is the entry domain name up to its first dot, so for a name like
-            // Foo.exe it is Foo. A name with no dot makes IndexOf return -1 and Substring throw.
-            string ToolName = AppDomain.CurrentDomain.FriendlyName.Substring(0, AppDomain.CurrentDomain.FriendlyName.IndexOf("."));
+            // Foo.exe it is Foo. A name with no dot is taken whole.
+            string ToolName = AppDomain.CurrentDomain.FriendlyName.Split('.')[0];
 
             string ToolRelease = "yes";
 
@@ -124,7 +124,8 @@ namespace GenericUnits.CodeHierarchy
 
             // Attributes read after the first Folder are applied here as well, and the read values
             // replace the constructor defaults, including null. A descriptor without any Folder
-            // leaves Device null and throws here.
+            // gives a device without children.
+            Device = Device ?? new AbstractedTreeDevice(WorkbenchVersion, ProjectName, DeviceName, CPUType);
             Device.CPUType = CPUType;
             Device.DeviceName = DeviceName;
             Device.Name = ProjectName;

@@ -31,7 +31,7 @@ namespace GenericUnits.CodeImporters
                 selectedDeviceNum = ReadDeviceNumber(devices);
             }
 
-            return importer.SetDevice(selectedDeviceNum);
+            return selectedDeviceNum != -1 && importer.SetDevice(selectedDeviceNum);
         }
         /// <summary>
         /// Collects element names from the leaf up to the device, which is left out. The result
@@ -88,9 +88,9 @@ namespace GenericUnits.CodeImporters
                     string fsclpath = string.IsNullOrEmpty(leaf.SclFilename) ? null : baseFilePath + Path.DirectorySeparatorChar + leaf.SclFilename;
                     string[] vloc = GetVirtualLoc(leaf);
                     UnitType type = GetStandardUnitType(leaf);
-                    // Compares the grandparent's name, which assumes codeHierarchy has a parent.
-                    // The device root is the only trunk that might lack one.
-                    bool tech = codeHierarchy.Parent.Name == "Technology objects";
+                    // Compares the grandparent's name. The device root has none, so a unit right
+                    // under it is no technology object.
+                    bool tech = codeHierarchy.Parent?.Name == "Technology objects";
                     bool isprotected = leaf.IsProtected;
                     if (fxmlpath != null && File.Exists(fxmlpath))
                     {

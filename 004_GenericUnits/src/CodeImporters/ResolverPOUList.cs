@@ -162,8 +162,9 @@ namespace GenericUnits.CodeImporters
         public bool MoveNext()
         {
             // Iteration also stops once the round reaches the minimum attempts, even if units
-            // remain.
-            return POUsImportabilityIndices.Count != 0 && CurrentSelectionStep<MinAttemptsAmount;
+            // remain, and when no unit is left for this round and none succeeded in it.
+            return POUsImportabilityIndices.Count != 0 && CurrentSelectionStep<MinAttemptsAmount &&
+                (OneSuccessInCurrentStep || POUsImportabilityIndices.Keys.Any(pou => POUsTries[pou] <= CurrentSelectionStep));
         }
 
         public void Reset()

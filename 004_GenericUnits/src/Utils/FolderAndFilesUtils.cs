@@ -13,9 +13,9 @@ namespace GenericUnits.Utils
         /// </summary>
         public static String UniqAndValidFileName(String path, String filename = "")
         {
-            // Where '/' is not the directory separator (Windows) it becomes an underscore before
-            // the split; where it is the separator, the path is kept as it is.
-            if (Path.DirectorySeparatorChar != '/') path = path.Replace('/', '_');
+            // The alternative separator ('/' on Windows) becomes the directory separator before
+            // the split, so a path written with either keeps its folders.
+            path = path.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
             var spath = path.Split(Path.DirectorySeparatorChar);
             // When no file name is given, the last path segment becomes the file name.
             if (filename.Length == 0)
@@ -50,8 +50,9 @@ namespace GenericUnits.Utils
                 filename = filename.Replace(c, '_');
             }
             // Characters outside ASCII are encoded with code page 1251 and then read back as
-            // ASCII, so each one becomes a single ASCII character and the path stays ASCII.
-            filename = System.Text.Encoding.ASCII.GetString(System.Text.Encoding.GetEncoding(1251).GetBytes(filename));
+            // ASCII, so each one becomes a single ASCII character and the path stays ASCII. The
+            // '?' that they become is not valid in a file name, so it becomes an underscore.
+            filename = System.Text.Encoding.ASCII.GetString(System.Text.Encoding.GetEncoding(1251).GetBytes(filename)).Replace('?', '_');
             var completefilepath = path1 + Path.DirectorySeparatorChar + filename + extension;
             while (File.Exists(completefilepath))
             {
@@ -72,10 +73,7 @@ namespace GenericUnits.Utils
                 {
                     File.Move(file, UniqAndValidFileName(to + Path.DirectorySeparatorChar + Path.GetFileName(file)));
                 }
-                foreach (var subfolder in Directory.EnumerateDirectories(folder))
-                {
-                    MoveSubFoldersFiles(to, subfolder);
-                }
+                MoveSubFoldersFiles(to, folder);
             }
         }
 
