@@ -84,6 +84,8 @@ namespace Tests
             Assert.StartsWith("Invalid parameter for -p argument: x", Cli("-p=x" + project));
             Assert.StartsWith("Invalid command argument: c.zip", Cli("a.ap15 b.zip c.zip"));
             Assert.Contains("Invalid device number provided for exportation: 3, there is only 2 devices", Cli("-s -p=3" + project));
+            // Without input the device question ends the run instead of asking again.
+            Assert.DoesNotContain("Invalid number", TestSupport.Run(TestSupport.Cli, "-s" + project, "Which one? Invalid number: "));
             Assert.False(File.Exists(folder + "/sample_Conveyor.zip"));
         }
     }

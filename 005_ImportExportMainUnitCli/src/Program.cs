@@ -30,6 +30,10 @@ namespace ImportExportMainUnitCli
         #endregion ApplicationModes
         private SubUnitController Controller;
         private byte CurrentProgress;
+        /// <summary>
+        /// Keeps the handler that native code calls from being collected.
+        /// </summary>
+        private static ConsoleCtrlHandler CtrlHandler;
         [DllImport("Kernel32.dll")]
         public static extern bool SetConsoleCtrlHandler(ConsoleCtrlHandler Handler, bool Add);
         /// <summary>
@@ -45,8 +49,8 @@ namespace ImportExportMainUnitCli
 
             try
             {
-                // If this throws, Controller stays null and only the message is printed.
-                // RunProcess would then fail when it calls Run on the null Controller.
+                // If this throws, Controller stays null, only the message is printed and
+                // RunProcess runs nothing.
                 Controller = new SubUnitController(subUnitPath, args, this, this, null, null);
             } catch (Exception e)
             {
@@ -214,8 +218,8 @@ namespace ImportExportMainUnitCli
                 Processor = new Program(SubUnitActualExecutablePath);
                 // Join blocks until the helper process is finished. The handler callbacks below do
                 // the rest of the work during that time.
-                Processor.Controller.Run();
-                Processor.Controller.Join();
+                Processor.Controller?.Run();
+                Processor.Controller?.Join();
                 return;
             }
             Console.WriteLine("Failed to process: no process unit available for this job");
@@ -263,9 +267,9 @@ namespace ImportExportMainUnitCli
 
         static void Main(string[] args)
         {
-            // The delegate instance is not stored anywhere, so it can be garbage-collected while
-            // native code still holds it.
-            SetConsoleCtrlHandler(new ConsoleCtrlHandler(ConsoleClosedEveHandler), true);
+            // The delegate instance is stored, so it is not garbage-collected while native code
+            // still holds it.
+            SetConsoleCtrlHandler(CtrlHandler = new ConsoleCtrlHandler(ConsoleClosedEveHandler), true);
             // First, test wether we display info and quit
             if (args.Length == 1)
             {
@@ -408,6 +412,8 @@ namespace ImportExportMainUnitCli
                     for (int i = 0; i < devicesNames.Length; i++) Console.WriteLine("  " + (i + 1).ToString() + ": " + devicesNames[i]);
                     Console.Write("Which one? ");
                     string dn = Console.ReadLine();
+                    // Without input no answer can come: the job is stopped.
+                    if (dn == null) { Controller.Stop(); return -1; }
                     try
                     {
                         DeviceNumber = int.Parse(dn);
@@ -457,6 +463,7 @@ namespace ImportExportMainUnitCli
                 for (int i = 0; i < itemsNames.Length; i++) Console.WriteLine("  " + (i + 1).ToString() + ": " + itemsNames[i]);
                 Console.Write("Which one? ");
                 string dn = Console.ReadLine();
+                if (dn == null) { Controller.Stop(); return null; }
                 try
                 {
                     ItemNumber = int.Parse(dn);
