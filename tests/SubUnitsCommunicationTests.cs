@@ -114,10 +114,14 @@ namespace Tests
             string exporter = Unit(folder, "legacy", "V15SP1Exporter.exe");
             Unit(folder, "ambiguous", "V16ExporterImporter.exe");
             Unit(folder, "named", "VxxImporter.exe");
+            // No whitespace between the elements, and an empty dependancies element first.
+            string compact = Unit(folder, "compact", "run.exe", "<unit><dependancies /><plcbrand>Brand C</plcbrand><extension>apZ</extension><type>importer</type><entrypoint>run.exe</entrypoint></unit>");
+            Unit(folder, "broken", "run.exe", "<unit><plcbrand>Brand D");
             TestSupport.Scanner.Rescan(folder);
 
             Dictionary<string, BetterTools> units = BetterToolsManager.ExtensionToUnit;
-            Assert.Equal(new[] { "ap15", "apx" }, units.Keys.OrderBy(key => key));
+            Assert.Equal(new[] { "ap15", "apx", "apz" }, units.Keys.OrderBy(key => key));
+            Assert.Equal(new object[] { "Brand C", compact, 0 }, new object[] { units["apz"].TargetPLC, units["apz"].ImporterPath, units["apz"].ImporterRequirements.Count });
             Assert.Equal(new object[] { "Brand A", described, null, "net openness" }, new object[] { units["apx"].TargetPLC, units["apx"].ExporterPath, units["apx"].ImporterPath, string.Join(" ", units["apx"].ExporterRequirements) });
             Assert.Equal(new[] { "TIA Portal V15", exporter }, new[] { units["ap15"].TargetPLC, units["ap15"].ExporterPath });
             Assert.Equal("ap15", BetterToolsManager.GetProjectExtensionByUnitPath(exporter));

@@ -220,8 +220,8 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
             }
 
             // The name must contain exactly one of "exporter" or "importer".
-            bool IsExporter = UnitLocation.ToLower().Contains("exporter");
-            bool IsImporter = UnitLocation.ToLower().Contains("importer");
+            bool IsExporter = System.IO.Path.GetFileName(UnitLocation).ToLower().Contains("exporter");
+            bool IsImporter = System.IO.Path.GetFileName(UnitLocation).ToLower().Contains("importer");
             // Prevent ambiguous naming
             if (IsExporter == IsImporter)
             {
@@ -273,6 +273,8 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
                 bool MarkedAsExporter = false;
                 bool InDependanciesMode = false;
                 LinkedList<string> Requirements = new LinkedList<string>();
+                // Each value is read up to its end tag, so the next Read reaches the following
+                // element even without whitespace between them.
                 while (UnitMetaDataReader.Read())
                 {
                     if(UnitMetaDataReader.NodeType != XmlNodeType.Element)
@@ -297,19 +299,19 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
                         // entrypoint.
                         if (string.IsNullOrEmpty(TargetDevice))
                         { 
-                            TargetDevice = UnitMetaDataReader.ReadInnerXml();
+                            TargetDevice = UnitMetaDataReader.ReadString();
                         }
                     }
                     else if(UnitMetaDataReader.Name.ToLower().Equals("extension"))
                     {
                         if(string.IsNullOrEmpty(Extension))
                         {
-                            Extension = UnitMetaDataReader.ReadInnerXml();
+                            Extension = UnitMetaDataReader.ReadString();
                         }
                     }
                     else if(UnitMetaDataReader.Name.ToLower().Equals("type"))
                     {
-                        string FlagMarking = UnitMetaDataReader.ReadInnerXml();
+                        string FlagMarking = UnitMetaDataReader.ReadString();
                         // The last type element wins. Any value other than importer or exporter
                         // leaves both false, and the unit is rejected.
                         MarkedAsImporter = FlagMarking.ToLower().Equals("importer");
@@ -320,15 +322,17 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
                         if(string.IsNullOrEmpty(UnitEntrypoint))
                         {
                             // The entry point is relative to the unit folder.
-                            UnitEntrypoint = UnitFolder + System.IO.Path.DirectorySeparatorChar + UnitMetaDataReader.ReadInnerXml();
+                            UnitEntrypoint = UnitFolder + System.IO.Path.DirectorySeparatorChar + UnitMetaDataReader.ReadString();
                         }
                     }
                     else if (UnitMetaDataReader.Name.ToLower().Equals("dependancies"))
                     {
-                        InDependanciesMode = true;
+                        // An empty element has no closing tag to end the block.
+                        InDependanciesMode = !UnitMetaDataReader.IsEmptyElement;
                     }
 
                 }
+                UnitMetaDataReader.Close();
 
                 // Validate we have everything required
                 if(MarkedAsImporter != MarkedAsExporter &&
@@ -415,8 +419,8 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
             {
                 return "ap" + ToolTarget;
             }
-            // Null is returned when no digits remain.
-            return null;
+            // An empty string is returned when no digits remain.
+            return "";
         }
 
         public static string GetZipTargetProjectExtension(string ProjectZipPath)
@@ -587,7 +591,15 @@ namespace ImportExportMainUnitGui.SubUnitsCommunication
 
             foreach (string UnitFolder in System.IO.Directory.EnumerateDirectories(Location))
             {
-                AddUnit(UnitFolder);
+                // A folder whose unit.xml cannot be read is skipped, so the scan goes on.
+                try
+                {
+                    AddUnit(UnitFolder);
+                }
+                catch (XmlException e)
+                {
+                    Console.WriteLine(e);
+                }
 
                 // Now check for subfolder
                 EnumerateTheUnits(UnitFolder);
