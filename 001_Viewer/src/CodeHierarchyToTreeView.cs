@@ -164,8 +164,12 @@ namespace Viewer
         {
             this.Parse();
 
-            // Counters and stats are never reset here, so each call to this method adds its leaves
-            // on top of the totals from earlier calls on the same instance.
+            // Counters and stats start again at each call, so a second call on the same instance
+            // counts its leaves once.
+            TotalUnitsAmount = 0;
+            TotalFailedUnitsAmount = 0;
+            ProgrammingLanguagesStats = new Dictionary<string, int>();
+            UnitsTypesStats = new Dictionary<string, int>();
             ProgramName = ParsedCodeHierarchy.DeviceName;
             CreatorTool = ParsedCodeHierarchy.WorkbenchVersion;
 
