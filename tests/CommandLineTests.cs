@@ -44,6 +44,9 @@ namespace Tests
             {
                 Assert.Equal(4, XDocument.Load(folder + "/" + project).Descendants("Unit").Count());
             }
+            // Again: "Other" with a typed name for the first unit, "Keep" for the others.
+            TestSupport.Run(TestSupport.Cli, "-s \"" + folder + "/sample_Conveyor.zip\" \"" + folder + "/target.ap15\"", null, "3", "MotorData2", "2", "2", "2");
+            Assert.Equal("MotorData MotorData2 Tags Motor Main", string.Join(" ", XDocument.Load(folder + "/target.ap15").Descendants("Unit").Select(unit => (string)unit.Attribute("name"))));
         }
 
         [Fact]

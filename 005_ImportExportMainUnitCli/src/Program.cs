@@ -476,6 +476,13 @@ namespace ImportExportMainUnitCli
                 if (ItemNumber < 1 || ItemNumber > itemsNames.Length) ItemNumber = -1;
                 else ItemNumber--;
             } while (ItemNumber == -1);
+            if (forceOther && ItemNumber == itemsNames.Length - 1)
+            {
+                // "Other" is sent as its index, as the window does, and the new name follows.
+                Commander.WriteLine(ItemNumber);
+                Console.Write("New name? ");
+                return Console.ReadLine();
+            }
             return itemsNames[ItemNumber];
         }
         #endregion
