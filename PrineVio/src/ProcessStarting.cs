@@ -13,7 +13,7 @@ namespace PrineVio
         /// </summary>
         public static Process Start(string Program, string Args, bool RedirectIO = false)
         {
-            Process GhostScript = new Process();
+            Process StartedProcess = new Process();
 
             ProcessStartInfo OptionsForProcess = new ProcessStartInfo();
 
@@ -26,11 +26,11 @@ namespace PrineVio
             OptionsForProcess.RedirectStandardError = RedirectIO;
             OptionsForProcess.RedirectStandardOutput = RedirectIO;
 
-            GhostScript.StartInfo = OptionsForProcess;
+            StartedProcess.StartInfo = OptionsForProcess;
 
-            GhostScript.Start();
+            StartedProcess.Start();
 
-            return GhostScript;
+            return StartedProcess;
         }
 
         /// <summary>
