@@ -9,7 +9,7 @@ using System.Windows.Forms;
 namespace Viewer
 {
     /// <summary>
-    /// Class that ties together the generation of the CodeHierarchyParser and the displaying of it on a TreeView.
+    /// Class that ties together the parsing of the CodeHierarchy and the displaying of it on a TreeView.
     /// </summary>
     public class CodeHierarchyToTreeView
     {
@@ -35,12 +35,12 @@ namespace Viewer
         public int TotalFailedUnitsAmount { get; private set; }
 
         /// <summary>
-        /// The Program Name from the CodeHierarchyParser.
+        /// The Program Name from the <see cref="ParsedCodeHierarchy"/>.
         /// </summary>
         public String ProgramName { get; private set; }
 
         /// <summary>
-        /// The Tool that created the CodeHierarchyParser from the CodeHierarchy.
+        /// The Tool that created the CodeHierarchy.
         /// </summary>
         public String CreatorTool { get; private set; }
 
@@ -147,11 +147,11 @@ namespace Viewer
                 cNode = ViewElement;
             if (CodeHierarchyElement is AbstractedTreeTrunk)
             {
-                foreach (AbstractedTreeElement cTrunk in (CodeHierarchyElement as AbstractedTreeTrunk).Children)
+                foreach (AbstractedTreeElement cChild in (CodeHierarchyElement as AbstractedTreeTrunk).Children)
                 {
                     // Recursion depth follows the hierarchy depth; every child is added with
                     // AddToViewTree left true.
-                    CopyInnerNodes(cTrunk, cNode);
+                    CopyInnerNodes(cChild, cNode);
                 }
             }
         }
