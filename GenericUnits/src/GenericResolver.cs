@@ -50,9 +50,9 @@ namespace GenericUnits
         /// </summary>
         public void Resolve()
         {
-            foreach (var uit in Collected)
+            foreach (var pou in Collected)
             {
-                var dependance = ResolveImplementation(uit.POUFilePath, uit.POUSclFilePath, uit.POUType);
+                var dependance = ResolveImplementation(pou.POUFilePath, pou.POUSclFilePath, pou.POUType);
                 if (dependance != null)
                 {
                     if (dependance.Count > 0)
@@ -62,9 +62,9 @@ namespace GenericUnits
                             var dep = GetPOUByName(pouName);
                             if (dep != null)
                             {
-                                if (dep != uit)
+                                if (dep != pou)
                                 {
-                                    uit.POUDependancies.Add(dep);
+                                    pou.POUDependancies.Add(dep);
                                 }
                             }
                         }

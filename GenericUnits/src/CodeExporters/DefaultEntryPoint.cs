@@ -102,16 +102,16 @@ namespace GenericUnits.CodeExporters
         {
             if(element is AbstractedTreeLeaf)
             {
-                AbstractedTreeLeaf result = element as AbstractedTreeLeaf;
+                AbstractedTreeLeaf leaf = element as AbstractedTreeLeaf;
                 subUnitsAmnt = 1;
-                exportedSubUnitsAmnt = string.IsNullOrEmpty(result.XmlFilename) ? 0 : 1;
+                exportedSubUnitsAmnt = string.IsNullOrEmpty(leaf.XmlFilename) ? 0 : 1;
             }
             else
             {
-                AbstractedTreeTrunk result = element as AbstractedTreeTrunk;
+                AbstractedTreeTrunk trunk = element as AbstractedTreeTrunk;
                 subUnitsAmnt = 0;
                 exportedSubUnitsAmnt = 0;
-                foreach(AbstractedTreeElement subElement in result.Children)
+                foreach(AbstractedTreeElement subElement in trunk.Children)
                 {
                     int currentSubUnitsAmnt = 0, currentExportedSubUnitsAmnt = 0;
                     CountExportSuccesses(subElement, out currentSubUnitsAmnt, out currentExportedSubUnitsAmnt);

@@ -91,7 +91,6 @@ namespace GenericUnits.CodeImporters
                     // Compares the grandparent's name. The device root has none, so a unit right
                     // under it is no technology object.
                     bool tech = codeHierarchy.Parent?.Name == "Technology objects";
-                    bool isprotected = leaf.IsProtected;
                     if (fxmlpath != null && File.Exists(fxmlpath))
                     {
                         if(fsclpath != null && !File.Exists(fsclpath))
@@ -99,7 +98,7 @@ namespace GenericUnits.CodeImporters
                             OutputFormatter.OutputInformation("Cannot find the file " + fsclpath + " for resolution (will not be submitted)");
                             fsclpath = null;
                         }
-                        resolver.Collect(fxmlpath, vloc, leaf.Name, type ,fsclpath, tech, isprotected);
+                        resolver.Collect(fxmlpath, vloc, leaf.Name, type ,fsclpath, tech, leaf.IsProtected);
                     }
                     else
                     {
@@ -157,7 +156,7 @@ namespace GenericUnits.CodeImporters
 
             OutputFormatter.OutputProgressIndication("Project Opened", 10);
             
-            int NB_Importation_Success = 0;
+            int ImportationSuccessRate = 0;
             // Step 2: Device selection
             if (SelectTheDevice(importer))
             {
@@ -200,7 +199,7 @@ namespace GenericUnits.CodeImporters
                 OutputFormatter.OutputProgressIndication("Imported " + nb + " on " + resolver.Collected.Count, 0xFF);
                 System.Threading.Thread.Sleep(2000);
                 // The success rate uses integer division, so 2 of 3 gives 66%.
-                NB_Importation_Success = resolver.Collected.Count == 0 ? 0 : (nb * 100 / resolver.Collected.Count);
+                ImportationSuccessRate = resolver.Collected.Count == 0 ? 0 : (nb * 100 / resolver.Collected.Count);
 
             }
 
@@ -211,7 +210,7 @@ namespace GenericUnits.CodeImporters
             importer.CloseProject();
             OutputFormatter.OutputLowlevelStep("Import_Location");
             OutputFormatter.OutputInformation(APXXPath);
-            OutputFormatter.OutputProgressIndication("Finished, imported " + NB_Importation_Success.ToString() + "% of the code", 100);
+            OutputFormatter.OutputProgressIndication("Finished, imported " + ImportationSuccessRate.ToString() + "% of the code", 100);
             OutputFormatter.OutputLowlevelStep("Job_Done");
         }
        

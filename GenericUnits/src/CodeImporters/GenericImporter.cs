@@ -68,7 +68,7 @@ namespace GenericUnits.CodeImporters
                 throw new InvalidOperationException("Neither holdersHierarchy nor xmlFilePath can be null");
             }
             Boolean ret;
-            var RootFolder = (Object)null;
+            Object RootFolder = null;
 
             if (type == UnitType.UDT)
             {

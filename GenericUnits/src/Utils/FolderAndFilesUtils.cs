@@ -31,12 +31,12 @@ namespace GenericUnits.Utils
                 filename = PrineVio.FilesAndFolders.GetFilePathWithoutExt(filename);
             }
 
-            var path1 = spath[0];
+            var folderPath = spath[0];
             for (int th_path = 1; th_path < spath.Length; th_path++)
             {
                 if (spath[th_path].Length > 0)
                 {
-                    path1 = path1 + Path.DirectorySeparatorChar + spath[th_path];
+                    folderPath = folderPath + Path.DirectorySeparatorChar + spath[th_path];
                 }
             }
             var nb = 0;
@@ -53,10 +53,10 @@ namespace GenericUnits.Utils
             // ASCII, so each one becomes a single ASCII character and the path stays ASCII. The
             // '?' that they become is not valid in a file name, so it becomes an underscore.
             filename = System.Text.Encoding.ASCII.GetString(System.Text.Encoding.GetEncoding(1251).GetBytes(filename)).Replace('?', '_');
-            var completefilepath = path1 + Path.DirectorySeparatorChar + filename + extension;
+            var completefilepath = folderPath + Path.DirectorySeparatorChar + filename + extension;
             while (File.Exists(completefilepath))
             {
-                completefilepath = path1 + Path.DirectorySeparatorChar + filename + nb + extension;
+                completefilepath = folderPath + Path.DirectorySeparatorChar + filename + nb + extension;
                 nb++;
             }
             return completefilepath;
