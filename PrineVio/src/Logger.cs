@@ -77,8 +77,7 @@ namespace PrineVio
             // The compiled prefix is written as it is; the stock prefixes end with their own ": ".
             string prefix = (LinePrefix.Length > 0 ? CompilePrefix(CallerName) : "");
 
-            var Seq = prefix + line;
-            Writer.WriteLine(Seq);
+            Writer.WriteLine(prefix + line);
             Writer.Flush();
         }
 
