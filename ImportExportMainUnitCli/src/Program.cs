@@ -390,10 +390,9 @@ namespace ImportExportMainUnitCli
             
             // Then display the progress bar
             int BarMaxLength = Console.WindowWidth-4-1; // 4 is the length of the text "100%"
-            // The division is integer arithmetic before the cast, so the value is already
-            // truncated and Math.Round has nothing to round. For example, progress 37 with a
-            // 75-column bar gives 37*75/100 = 27 cells.
-            int Filled = (int)Math.Round((double)(CurrentProgress * BarMaxLength / 100));
+            // Integer division truncates: progress 37 with a 75-column bar gives 37*75/100 = 27
+            // cells.
+            int Filled = CurrentProgress * BarMaxLength / 100;
             int NotFilled = BarMaxLength - Filled;
             Console.Write(new string('■', Filled) + new string(' ', NotFilled) + " " + CurrentProgress.ToString() + "%");
         }
